@@ -59,6 +59,13 @@ public class NN_Script : MonoBehaviour
         currentEpoch = 0; currentConfig = 0;
     }
 
+    private void Start()
+    {
+        (dataSize, configs, labels) = data.ReadFromNewFile();
+        InitialiseHiddenNeurons();
+        ng.GenerateNetwork(NetworkOfNeurons);
+    }
+
     /// <summary>
     /// Builds one Layer per entry of HiddenLayers plus one for the output, then starts training at
     /// once, so every field it reads must be set before it runs.
@@ -105,13 +112,13 @@ public class NN_Script : MonoBehaviour
 
         while (currentEpoch < EpochValue)
         {
-            // Runs configs 0 to 4 concurrently, and every run writes the shared currentConfig
-            // before reading it, so a run may use another run's index.
-            Parallel.For(0, 5, (int j) => 
-                {
-                    currentConfig = j;
-                    ForwardPropagation();
-                });
+            // Runs configs 0 to 4 one after another on the main thread, the only thread that may
+            // call Unity's API, the compute shader's included.
+            for (int j = 0; j < 5; j++)
+            {
+                currentConfig = j;
+                ForwardPropagation();
+            }
 
             currentEpoch++;
         }
@@ -124,9 +131,6 @@ public class NN_Script : MonoBehaviour
     {
         //outputNeuronValues holds the values after passing through the activation function
         //OutputValue holds the values after passing through the hidden layers -> Before the activation function
-        configs = new double[dataSize][];
-        labels = new double[dataSize][];
-
         double[] OutputValues = NetworkOfNeurons[0].ForwardInLayer(currentEpoch, currentConfig, configs[currentConfig], NetworkOfNeurons[0].ActivationFn);
         NetworkOfNeurons[0].outputVals[currentConfig] = OutputValues;
 

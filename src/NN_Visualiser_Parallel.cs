@@ -88,6 +88,7 @@ public class Layer
             double totalOut = 0;
             layerInputs = new ComputeBuffer(InputValues.Length, sizeof(double));
             layerWeights = new ComputeBuffer(weights[i].Count, sizeof(double));
+            NeuronOutputs = new ComputeBuffer(1, sizeof(float));
             layerInputs.SetData(InputValues);
             layerWeights.SetData(weights[i]);
             shader.SetBuffer(kernelID, "LayerInputs", layerInputs);
@@ -193,15 +194,15 @@ public class Network_Gen : MonoBehaviour
             layer.AddComponent<RectTransform>();
             layer.GetComponent<RectTransform>().localPosition = Vector3.zero;
 
-            // Starting z is set half a column above centre so that, after stepping down one gap
-            // before each node, the column is centred on zero.
+            // Starting z is set half a column and half a gap above centre so that, after stepping
+            // down one gap before each node, the column is centred on zero.
             if (LayerSizes[i] % 2 == 0)
             {
-                CursorPos = new Vector3(CursorPos.x, 0, (LayerSizes[i] / 2) * GapBetweenNodes) + new Vector3(GapBetweenLayers, 0, 0);
+                CursorPos = new Vector3(CursorPos.x, 0, ((LayerSizes[i] / 2) + 0.5f) * GapBetweenNodes) + new Vector3(GapBetweenLayers, 0, 0);
             }
             else
             {
-                CursorPos = new Vector3(CursorPos.x,0,((LayerSizes[i] / 2) + 0.5f) * GapBetweenNodes) + new Vector3(GapBetweenLayers,0,0);
+                CursorPos = new Vector3(CursorPos.x,0,((LayerSizes[i] / 2) + 1) * GapBetweenNodes) + new Vector3(GapBetweenLayers,0,0);
             }
             for (int j = 0; j < LayerSizes[i]; j++)
             {

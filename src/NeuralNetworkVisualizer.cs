@@ -283,9 +283,9 @@ public class NeuralNetworkVisualizer : MonoBehaviour
                     {
                         float value = data.epochData.weights[trainingLossIndex];
                         col = value > 0 ? Color.red : Color.blue;
-                        // Weight is clamped to [MinValue, MaxValue] and then doubled to brighten
-                        // the colour.
-                        weight = (Mathf.Max(Mathf.Min(value, MaxValue), MinValue)) * 2;
+                        // Weight is clamped to [MinValue, MaxValue], and its size doubled to
+                        // brighten the colour.
+                        weight = Mathf.Abs(Mathf.Max(Mathf.Min(value, MaxValue), MinValue)) * 2;
                         trainingLossIndex++;
                     }
 

@@ -177,7 +177,7 @@ public class TTT_Visualisation : MonoBehaviour
 
     void ReadFromFile() 
     {
-        for (int i = 0; i < 9; i++)
+        for (int i = 0; i < 10; i++)
             BatchesOfConfig.Add(new List<TTT_Row>());
 
 
@@ -203,8 +203,8 @@ public class TTT_Visualisation : MonoBehaviour
                 }
 
                 counter++;
-                // A board's batch index is its number of pieces, so the 9 lists cover 0 to 8
-                // pieces and a full board with no zeros would be out of range.
+                // A board's batch index is its number of pieces, so the 10 lists cover 0 to 9
+                // pieces, a full board included.
                 BatchesOfConfig[9-zCount].Add(newRow);
                 SortConfig(newRow, zCount);
 

@@ -64,8 +64,8 @@ public class UI_Manager : MonoBehaviour
         //For general information
         if (Input.GetKeyDown(KeyCode.I) && !chatman.isTyping && PreTrainPanel.activeInHierarchy)
         {
-            ToggleInfoPanel1(!isInfoPanel1Showing);
             ToggleInfoPanel2(isInfoPanel1Showing);
+            ToggleInfoPanel1(!isInfoPanel1Showing);
         }
 
         if (Input.GetKeyDown(KeyCode.O) && !chatman.isTyping && PreTrainPanel.activeInHierarchy)

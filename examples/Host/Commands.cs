@@ -19,6 +19,9 @@ public static class Commands
         if (words.Length == 0)
             return;
         string arg = words.Length > 1 ? words[1] : null;
+        // show takes the rest of the line, as the scripts' own names hold spaces.
+        if (words[0] == "show" && arg != null)
+            arg = line.Trim().Substring(4).Trim();
         GameObject target = arg == null ? null : GameObject.Find(arg);
         switch (words[0])
         {

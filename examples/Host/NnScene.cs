@@ -12,7 +12,7 @@ public static class NnScene
         node.AddComponent<RectTransform>();
         node.AddComponent<MeshRenderer>();
 
-        GameObject camera = new GameObject("Main Camera");
+        GameObject camera = new GameObject("MainCamera");
         camera.transform.localPosition = new Vector3(0, 20, 0);
         camera.AddComponent<Camera>();
 

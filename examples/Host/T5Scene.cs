@@ -74,9 +74,9 @@ public static class T5Scene
         TMP_Text[] layerTexts = new TMP_Text[nn.layerSizes.Length];
         for (int i = 0; i < layerParents.Length; i++)
         {
-            layerParents[i] = Make("layer " + (i + 1), layers).transform;
+            layerParents[i] = Make("layer" + (i + 1), layers).transform;
             layerParents[i].localPosition = new Vector3(3 * i - 15, 0, 15);
-            layerTexts[i] = Text("layerText " + (i + 1), texts);
+            layerTexts[i] = Text("layerText" + (i + 1), texts);
         }
 
         Button graphButton = Button("LossGraphButton", canvas, "SHOW GRAPH", ui.toggleGraph);

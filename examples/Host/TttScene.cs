@@ -17,7 +17,7 @@ public static class TttScene
         GameObject values = Make("ValuesText", gridObj);
         Image[] cells = new Image[9];
         for (int i = 0; i < 9; i++)
-            cells[i] = Make("Cell " + i, values).AddComponent<Image>();
+            cells[i] = Make("Cell" + i, values).AddComponent<Image>();
         TTT_Box box = gridObj.AddComponent<TTT_Box>();
         Wire(box, "X_Image", Asset<Sprite>("X_Image"), "O_Image", Asset<Sprite>("O_Image"), "ValuesText", cells, "TagText", Text("TagText", gridObj));
         gridObj.AddComponent<Button>().onClick.AddListener(box.ButtonClick);
@@ -25,10 +25,10 @@ public static class TttScene
         TicMgr mgr = Make("TicMgr").AddComponent<TicMgr>();
         for (int i = 0; i < 9; i++)
         {
-            GameObject square = Make("Square " + i, mgr.gameObject);
+            GameObject square = Make("Square" + i, mgr.gameObject);
             square.AddComponent<Image>();
             TicBox tb = square.AddComponent<TicBox>();
-            tb.inSquare = Text("Square " + i + " Text", square);
+            tb.inSquare = Text("Square" + i + " Text", square);
             square.AddComponent<Button>().onClick.AddListener(() => mgr.onMoveClick(tb));
         }
         TicUI ui = Make("TicUI").AddComponent<TicUI>();

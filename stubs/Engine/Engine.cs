@@ -32,7 +32,7 @@ namespace UnityEngine
         internal static float time => (float)clock.Elapsed.TotalSeconds;
 
         public static string Scene { get; private set; }
-        public static bool QuitRequested { get; internal set; }
+        public static bool QuitRequested { get; set; }
 
         public static void Register(string scene, Action build) => builders[scene] = build;
 

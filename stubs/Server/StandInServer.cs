@@ -52,9 +52,12 @@ public static class StandInServer
         app.MapPost("/chat/", async (HttpRequest r) =>
         {
             using JsonDocument request = await JsonDocument.ParseAsync(r.Body);
-            string question = request.RootElement.GetProperty("messages").EnumerateArray()
+            string prompt = request.RootElement.GetProperty("messages").EnumerateArray()
                 .Last(m => m.GetProperty("role").GetString() == "user").GetProperty("content").GetString();
-            return Results.Json(new { response = "You asked: " + question });
+            // The question is the prompt's last sentence that ends in a question mark.
+            string question = prompt.Contains('?') ? prompt[..prompt.LastIndexOf('?')] : prompt;
+            question = question[(question.LastIndexOf(". ") + 1)..].Trim();
+            return Results.Json(new { response = $"You asked: {question}? A plain stand-in has no answer of its own." });
         });
         app.MapGet("/tictactoe/getNextMove", (string board) =>
         {
