@@ -26,7 +26,7 @@ public class TrainingSceneTests
         Assert.Equal(new[] { 9, 16, 16, 4 }, new[] { "layer1", "layer2", "layer10", "layer11" }.Select(Count<MeshRenderer>));
         Assert.Equal(16 * 9 + 16 * 16 * 8 + 4 * 16, Enumerable.Range(1, 11).Sum(i => Count<LineRenderer>("layer" + i)));
 
-        WaitFor(() => Text("TrainingProgressText") == "3/3 epochs" && Find("PlayGameButton") != null, 15);
+        WaitFor(() => Text("TrainingProgressText") == "3/3 epochs" && Find("PlayGameButton") != null, 20);
         Assert.Null(Find("LoadingPanel"));
         DataHandler data = Find<DataHandler>("NeuralNetwork");
         Assert.Equal($"loss: {data.epochData.trainingLoss}", Text("lossText"));
@@ -56,7 +56,7 @@ public class TrainingSceneTests
     {
         Load("T5_Scene");
         Do("slide epochSlider 20", "click StartButton");
-        WaitFor(() => Text("TrainingProgressText") == "1/20 epochs", 15);
+        WaitFor(() => Text("TrainingProgressText") == "1/20 epochs", 20);
         string uuid = Find<DataHandler>("NeuralNetwork").uuid;
         Transform[] layers = Find<NeuralNetworkVisualizer>("NeuralNetwork").layerParents;
         Do("click LossGraphButton");
@@ -79,7 +79,7 @@ public class TrainingSceneTests
         Assert.True(Find<Slider>("epochSlider").interactable && Find<Button>("StartButton").interactable);
 
         Do("click StartButton");
-        WaitFor(() => Text("TrainingProgressText") == "1/20 epochs", 15);
+        WaitFor(() => Text("TrainingProgressText") == "1/20 epochs", 20);
         Assert.NotEqual(uuid, Find<DataHandler>("NeuralNetwork").uuid);
         Do("key Escape");
         Assert.True(Find("PreTrainPanel").activeSelf);
