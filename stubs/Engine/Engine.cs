@@ -28,6 +28,7 @@ namespace UnityEngine
         static string nextScene;
         static bool building;
         static int frameCount;
+        static float lastFrame;
 
         internal static float time => (float)clock.Elapsed.TotalSeconds;
 
@@ -315,8 +316,6 @@ namespace UnityEngine
                 Load(scene);
             }
         }
-
-        static float lastFrame;
 
         /// <summary>
         /// Runs frames in real time for the given seconds, or until the condition holds.
