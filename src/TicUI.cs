@@ -116,7 +116,7 @@ public class TicUI : MonoBehaviour
         }
         else if (batchNo >= 0.5f)
             prevBtn.gameObject.SetActive(true);
-        else if (batchNo <= 3f)
+        if (batchNo >= 0 && batchNo <= 3f)
             nextBtn.gameObject.SetActive(true);
         
     }

@@ -76,6 +76,8 @@ public class GameSceneTests
         Assert.EndsWith("TTT_b3.5.mp4", batches.url);
         Assert.Equal("BATCH 3.5", Text("BatchText"));
         Assert.Null(Find("nextBtn"));
+        Do("click prevBtn", "click nextBtn");
+        Assert.EndsWith("TTT_b3.5.mp4", batches.url);
         Do("click prevBtn", "click prevBtn");
         Assert.EndsWith("TTT_b2.5.mp4", batches.url);
         for (int i = 0; i < 6; i++)

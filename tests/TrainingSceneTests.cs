@@ -147,6 +147,10 @@ public class TrainingSceneTests
         Engine.Run(0.5f);
         Assert.Contains("Chat text should not be null or whitespace!", Log);
         Assert.Equal(sent, Log.Split("message readied").Length);
+        Do("key I");
+        Assert.Null(Find("infoPanel1"));
+        Do("click ChatPanelButton", "key I");
+        Assert.NotNull(Find("infoPanel1"));
     }
 
     [Fact]

@@ -87,6 +87,7 @@ public static class T5Scene
         GameObject chatPanel = Make("ChatPanel", canvas);
         TMP_InputField question = Make("questionInputField", chatPanel).AddComponent<TMP_InputField>();
         question.onSelect.AddListener(_ => chat.YesTyping());
+        question.onDeselect.AddListener(_ => chat.NoTyping());
         TMP_Text message = Text("message", chatPanel);
         VideoPlayer avatar = Make("Avatar", chatPanel).AddComponent<VideoPlayer>();
         GameObject loading = Make("LoadingPanel", canvas);

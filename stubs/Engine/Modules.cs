@@ -48,7 +48,21 @@ namespace UnityEngine.UI
 {
     public class Selectable : Behaviour
     {
+        static Selectable selection;
+
         public bool interactable { get; set; } = true;
+
+        /// <summary>
+        /// As Unity's event system does, the selection moves here and what had it is deselected.
+        /// </summary>
+        internal void TakeSelection()
+        {
+            if (selection != null && selection != this)
+                selection.OnDeselect();
+            selection = this;
+        }
+
+        internal virtual void OnDeselect() { }
     }
 
     public class Button : Selectable
@@ -60,6 +74,7 @@ namespace UnityEngine.UI
         /// </summary>
         public void Click()
         {
+            TakeSelection();
             if (interactable && gameObject.activeInHierarchy)
                 onClick.Invoke();
         }
@@ -108,11 +123,18 @@ namespace TMPro
     {
         public string text { get; set; } = "";
         public UnityEvent<string> onSelect { get; private set; } = new UnityEvent<string>();
+        public UnityEvent<string> onDeselect { get; private set; } = new UnityEvent<string>();
 
         /// <summary>
         /// The player selects the field to type in it.
         /// </summary>
-        public void Select() => onSelect.Invoke(text);
+        public void Select()
+        {
+            TakeSelection();
+            onSelect.Invoke(text);
+        }
+
+        internal override void OnDeselect() => onDeselect.Invoke(text);
     }
 }
 
