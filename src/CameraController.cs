@@ -16,7 +16,7 @@ public class CameraController : MonoBehaviour
     }
     private void Update()
     {
-        if ((Input.GetAxis("Mouse ScrollWheel") == 0 && (!Input.GetMouseButton(2))) && (thisCamera.transform.localPosition != cameraOriginPos && originalSize != thisCamera.orthographicSize)) {
+        if ((Input.GetAxis("Mouse ScrollWheel") == 0 && (!Input.GetMouseButton(2))) && (thisCamera.transform.localPosition != cameraOriginPos || originalSize != thisCamera.orthographicSize)) {
             if (timer >= 0) {
                 timer-=Time.deltaTime;
             }

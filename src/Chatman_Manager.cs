@@ -110,7 +110,7 @@ public class Chatman_Manager : MonoBehaviour
 
         responseObject response = await GetResponse(chatText);
 
-        if (response != null) {
+        if (response?.response != null) {
             showMessage(response.response);
             speakMessage(response.response);
         }

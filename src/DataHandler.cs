@@ -35,7 +35,9 @@ public class DataHandler : MonoBehaviour
     }
 
     public IEnumerator StartConnection(string uri) {
-        UnityWebRequest uwr = UnityWebRequest.Get(uri);
+        // A uuid left from an earlier run must not pass for this handshake's.
+        uuid = null;
+        using UnityWebRequest uwr = UnityWebRequest.Get(uri);
         yield return uwr.SendWebRequest();
         if (uwr.result == UnityWebRequest.Result.ConnectionError) {
             Debug.LogError("-- CONNECTION ERROR -- [ " + uwr.error + " ]");
@@ -52,9 +54,9 @@ public class DataHandler : MonoBehaviour
     }
 
     public IEnumerator GetData(int epochNum) {
-        UnityWebRequest uwr = UnityWebRequest.Get($"http://10.1.45.64/trainingLogs?uuid={uuid}&epoch={epochNum}");
+        using UnityWebRequest uwr = UnityWebRequest.Get($"http://10.1.45.64/trainingLogs?uuid={uuid}&epoch={epochNum}");
         yield return uwr.SendWebRequest();
-        if (uwr.result == UnityWebRequest.Result.ConnectionError) {
+        if (uwr.result != UnityWebRequest.Result.Success) {
             Debug.LogError("-- CONNECTION ERROR -- [ " + uwr.error + " ]");
             yield break;
         }
@@ -64,6 +66,7 @@ public class DataHandler : MonoBehaviour
             }
             else {
                 Debug.LogError("-- MESSAGE FORMAT ERROR -- " + uwr.downloadHandler.text);
+                yield break;
             }
             int lossCount = epochData.weight1.Length;
             var lossVertices = new List<Vector3>();
@@ -77,7 +80,7 @@ public class DataHandler : MonoBehaviour
     }
 
     public IEnumerator StopTraining() {
-        UnityWebRequest uwr = UnityWebRequest.Get("http://10.1.45.64/stopTraining?uuid=" + uuid);
+        using UnityWebRequest uwr = UnityWebRequest.Get("http://10.1.45.64/stopTraining?uuid=" + uuid);
         yield return uwr.SendWebRequest();
         if (uwr.result == UnityWebRequest.Result.ConnectionError) {
             Debug.LogError("-- CONNECTION ERROR -- [ " + uwr.error + " ]");

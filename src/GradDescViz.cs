@@ -96,7 +96,8 @@ public class GradDescViz : MonoBehaviour
             mesh.RecalculateNormals();
             mesh.RecalculateBounds();
 
-            // Apply the generated mesh to the MeshFilter
+            // Apply the generated mesh to the MeshFilter, destroying the one it replaces
+            Destroy(meshFilter.sharedMesh);
             meshFilter.mesh = mesh;
         }
 
@@ -144,6 +145,7 @@ public class GradDescViz : MonoBehaviour
     public void DeleteSurface()
     {
         Destroy(gameObject.GetComponent<MeshRenderer>());
+        Destroy(gameObject.GetComponent<MeshFilter>().sharedMesh);
         Destroy(gameObject.GetComponent<MeshFilter>());
         foreach (Transform t in gameObject.transform)
         {

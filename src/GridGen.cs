@@ -26,7 +26,7 @@ public class GridGen : MonoBehaviour
         for (int x = -half; x <= half; x++) {
             for (int z = -half; z <= half; z++) {
                 // Instantiating the bg plane
-                GameObject gridCell = Instantiate(dot, new Vector3(x, 0, z), Quaternion.identity, transform);
+                GameObject gridCell = Instantiate(dot, new Vector3(x * cellSize, 0, z * cellSize), Quaternion.identity, transform);
                 if ((Mathf.Abs(x * z) == half * half) || (x == 0 && z == 0) || (Mathf.Abs(x) < smallHalf && Mathf.Abs(z) < smallHalf) || (Mathf.Abs(x) == smallHalf && z == 0) || (Mathf.Abs(z) == smallHalf && x == 0) || (Mathf.Abs(x) == half && Mathf.Abs(z) <= smallHalf) || (Mathf.Abs(z) == half && Mathf.Abs(x) <= smallHalf) || (Mathf.Abs(x) == 0 && Mathf.Abs(z) <= smallHalf) || (Mathf.Abs(z) == 0 && Mathf.Abs(x) <= smallHalf) || (Mathf.Abs(x) == half - 1 && z == 0) || ((Mathf.Abs(z)) == half - 1 && x == 0)) { // creating the interleacing pair
                     gridCell.GetComponent<MeshRenderer>().material = M_Dark;
                 }

@@ -99,8 +99,9 @@ public class NeuralNetworkVisualizer : MonoBehaviour
 
     public void CleanupTraining()
     {
-        // co is only set once the visualisation coroutine has started, so the server is told to
-        // stop only when a run is under way.
+        // co is set as soon as training starts, and a visualisation still waiting to start is
+        // cancelled, so a stop during the wait before it also tells the server.
+        CancelInvoke("VisualizePythonNetwork");
         if (co != null)
         {
             StopCoroutine(co);
@@ -164,14 +165,14 @@ public class NeuralNetworkVisualizer : MonoBehaviour
         batchSize = (int)batchSizeSlider.value;
         dropoutProbability = dropoutSlider.value;
 
-        StartCoroutine(InitializeNetwork());
+        co = StartCoroutine(InitializeNetwork());
     }
 
     IEnumerator InitializeNetwork()
     {
         // Learning rate is sent to three decimals, matching the slider text format; the other
-        // values use default float formatting.
-        string request = $"{UriHeader}?epochs={epochs}&batchSize={batchSize}&learningRate={learningRate:F3}&dropoutProbability={dropoutProbability}&weight1={w1_Weight}&weight2={w2_Weight}&surfaceRange={surfaceRange}&resolution={resolution}";
+        // values use default float formatting. All are written with a dot, whatever the locale.
+        string request = FormattableString.Invariant($"{UriHeader}?epochs={epochs}&batchSize={batchSize}&learningRate={learningRate:F3}&dropoutProbability={dropoutProbability}&weight1={w1_Weight}&weight2={w2_Weight}&surfaceRange={surfaceRange}&resolution={resolution}");
         Debug.Log(request);
         yield return StartCoroutine(data.StartConnection(request));
         // Waits four seconds after the connection call before drawing, giving the server time to
@@ -226,12 +227,10 @@ public class NeuralNetworkVisualizer : MonoBehaviour
             TrainingProgressSlider.maxValue = epochs;
             TrainingProgressSlider.value = 0;
             TrainingProgressText.text = $"0/{epochs} epochs";
+
+            // Runs only once a uuid was obtained, as UpdateVisuals needs the connections above.
+            co = StartCoroutine(KeepUpdatingNetwork());
         }
-
-        // Runs even when no uuid was obtained, in which case connections is empty and
-        // UpdateVisuals will fail on indexing.
-        co = StartCoroutine(KeepUpdatingNetwork());
-
 
     }
 
@@ -243,10 +242,11 @@ public class NeuralNetworkVisualizer : MonoBehaviour
         for (int currentEpoch = 1; currentEpoch <= epochs; currentEpoch++)
         {
             Debug.Log($"Current Epoch: {currentEpoch}");
-            // GetData is not awaited; the fixed two second wait is all that keeps epochData from
-            // being stale when read below.
-            StartCoroutine(data.GetData(currentEpoch));
+            // Each epoch takes at least two seconds, and its request is waited for as well, so
+            // epochData below is this epoch's even when the server answers late.
+            Coroutine request = StartCoroutine(data.GetData(currentEpoch));
             yield return new WaitForSeconds(2f);
+            yield return request;
             UpdateVisuals(currentEpoch);
             UpdateGraph(currentEpoch, data.epochData.trainingLoss);
             StartCoroutine(gd.GenerateSurface());

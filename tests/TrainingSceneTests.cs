@@ -17,9 +17,10 @@ public class TrainingSceneTests
     {
         Load("T5_Scene");
         Do("slide epochSlider 3", "slide learningRateSlider 0.05", "slide batchSizeSlider 16", "slide dropoutSlider 0.1",
-            "slide XAxisSlider 1.5", "slide YAxisSlider -2", "click StartButton");
+            "slide XAxisSlider 1.5", "slide YAxisSlider -2");
+        DoWithDecimalComma("click StartButton");
         Assert.True(Find("LoadingPanel").activeSelf);
-        Assert.Contains("epochs=3&batchSize=16&learningRate=0.050&dropoutProbability=0.1&weight1=1.5&weight2=-2", Log);
+        Assert.Contains("epochs=3&batchSize=16&learningRate=0.050&dropoutProbability=0.1&weight1=1.5&weight2=-2&surfaceRange=5&resolution=0.5", Log);
 
         WaitFor(() => Log.Contains("Handshake"), 8);
         Assert.Equal("1584\nnodes", Text("layerText2"));
@@ -55,9 +56,21 @@ public class TrainingSceneTests
     public void StoppingEndsTheRunAndClearsTheDashboard()
     {
         Load("T5_Scene");
+        // A stop in the wait before the network is drawn ends the run, and nothing is drawn after it.
+        Do("click StartButton");
+        WaitFor(() => Log.Contains("Connected... UUID"), 5);
+        Do("click StopTrainingButton");
+        WaitFor(() => Log.Contains("DONE: Stopped training run " + Find<DataHandler>("NeuralNetwork").uuid), 3);
+        Engine.Run(5);
+        Assert.DoesNotContain("Handshake", Log);
+
+        // The first epoch's reply reaches the scene only after the two seconds that an epoch takes.
         Do("slide epochSlider 20", "click StartButton");
-        WaitFor(() => Text("TrainingProgressText") == "1/20 epochs", 20);
+        WaitFor(() => Log.Contains("Current Epoch: 1"), 20);
+        System.Threading.Thread.Sleep(2500);
+        WaitFor(() => Text("TrainingProgressText") == "1/20 epochs", 5);
         string uuid = Find<DataHandler>("NeuralNetwork").uuid;
+        Assert.Equal("1", Find<DataHandler>("NeuralNetwork").epochData.epoch);
         Transform[] layers = Find<NeuralNetworkVisualizer>("NeuralNetwork").layerParents;
         Do("click LossGraphButton");
         Transform graph = Find("GraphBox").transform;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using TMPro;
 using UnityEngine;
@@ -39,6 +40,23 @@ static class World
         {
             Commands.Run(command);
             Engine.Frame();
+        }
+    }
+
+    /// <summary>
+    /// Runs the commands as a player whose locale writes decimals with a comma.
+    /// </summary>
+    public static void DoWithDecimalComma(params string[] commands)
+    {
+        CultureInfo before = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Do(commands);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = before;
         }
     }
 

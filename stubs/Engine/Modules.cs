@@ -192,9 +192,10 @@ namespace UnityEngine.Networking
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     /// <summary>
-    /// A real HTTP GET through HttpClient.
+    /// A real HTTP GET through HttpClient; its response is released once read, so Dispose has
+    /// nothing left to release.
     /// </summary>
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
@@ -213,6 +214,8 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri);
 
         public UnityWebRequestAsyncOperation SendWebRequest() => new UnityWebRequestAsyncOperation { task = Send() };
+
+        public void Dispose() { }
 
         async Task Send()
         {

@@ -198,6 +198,8 @@ namespace UnityEngine
         /// </summary>
         public void Invoke(string methodName, float time) =>
             Engine.invokes.Add((this, GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic), Engine.time + time));
+
+        public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.owner == this && i.method.Name == methodName);
     }
 
     public class YieldInstruction { }
@@ -292,6 +294,7 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh mesh { get; set; }
+        public Mesh sharedMesh => mesh;
     }
 
     public class LineRenderer : Renderer
