@@ -236,10 +236,10 @@ public class NN_Script : MonoBehaviour
         double[][] tempResultArray = new double[array2d.Length - 1][];
         int OGArrayCount = 0; //original array is traversed
 
-        for (; index < array2d.Length; index++)
+        for (; OGArrayCount < array2d.Length; OGArrayCount++)
         {
             if (OGArrayCount != index)
-            tempResultArray[OGArrayCount] = array2d[OGArrayCount];
+            tempResultArray[OGArrayCount < index ? OGArrayCount : OGArrayCount - 1] = array2d[OGArrayCount];
         }
 
         return tempResultArray;

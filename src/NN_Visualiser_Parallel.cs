@@ -76,12 +76,13 @@ public class Layer
     }
 
     /// <summary>
-    /// Uses the weights stored for the given epoch; a single compute dispatch per neuron sums input
-    /// times weight.
+    /// Uses the weights stored for the given epoch, or the latest stored before it; a single compute
+    /// dispatch per neuron sums input times weight.
     /// </summary>
     public double[] ForwardInLayer(int epoch, int dataIndex, double[] InputValues, Activation actFn) // Forwards input value through all neurons of current layer to give output
     {
         kernelID = shader.FindKernel("CSMain");
+        epoch = Math.Min(epoch, NeuronsWeights.Count - 1);
         List<List<double>> weights = NeuronsWeights[epoch];
         for(int i = 0;i < weights.Count; i++)
         {// Each Neuron essentially has weights the same size of InputValues
@@ -178,11 +179,11 @@ public class Network_Gen : MonoBehaviour
         // adds GapBetweenLayers before its nodes are placed.
         if (numOfLayers % 2 == 0)
         {
-            CursorPos = new Vector3(-(numOfLayers * GapBetweenLayers / 2) - GapBetweenLayers + 0.5f, CursorPos.y, CursorPos.z);
+            CursorPos = new Vector3(-((numOfLayers - 1) * GapBetweenLayers / 2) - GapBetweenLayers, CursorPos.y, CursorPos.z);
         }
         else
         {
-            CursorPos = new Vector3(-(numOfLayers * GapBetweenLayers / 2) - GapBetweenLayers, CursorPos.y, CursorPos.z);
+            CursorPos = new Vector3(-((numOfLayers - 1) * GapBetweenLayers / 2) - GapBetweenLayers, CursorPos.y, CursorPos.z);
         }
 
         for (int i = 0; i < numOfLayers; i++)

@@ -15,8 +15,9 @@ public class NetworkTests
         Assert.Equal(new[] { 9, 16, 8 }, script.NetworkOfNeurons.Select(l => l.NeuronsWeights[0][0].Count));
         Assert.Equal(new[] { Activation.Relu, Activation.Relu, Activation.Sigmoid }, script.NetworkOfNeurons.Select(l => l.ActivationFn));
         Assert.All(script.NetworkOfNeurons.SelectMany(l => l.NeuronsWeights[0].SelectMany(w => w).Concat(l.NeuronsBiases[0])), w => Assert.InRange(w, -0.5, 0.5));
-        Assert.Equal(new[] { "0", "1", "2", "3", "4" }, Regex.Matches(Log, @"^(\d) : [0-3]$", RegexOptions.Multiline).Select(m => m.Groups[1].Value));
-        Assert.Equal(5 * 28, Regex.Matches(Log, "Output of neuron no").Count);
+        // Two epochs of configs 0 to 4, the second with the weights that the first left.
+        Assert.Equal(new[] { "0", "1", "2", "3", "4", "0", "1", "2", "3", "4" }, Regex.Matches(Log, @"^(\d) : [0-3]$", RegexOptions.Multiline).Select(m => m.Groups[1].Value));
+        Assert.Equal(2 * 5 * 28, Regex.Matches(Log, "Output of neuron no").Count);
 
         Transform[] layers = Find("Displaypanel").transform.Cast<Transform>().ToArray();
         Assert.Equal(new[] { "layer 1", "layer 2", "layer 3", "layer 4" }, layers.Select(l => l.name));

@@ -23,7 +23,7 @@ public static class NnScene
         script.Input_Dim = 9;
         script.HiddenLayers = new[] { 16, 8 };
         script.Output_Dim = 4;
-        script.EpochValue = 1;
+        script.EpochValue = 2;
         script.hiddenLayerActivation = Activation.Relu;
         script.outputLayerActivation = Activation.Sigmoid;
         script.OutputLayerSoftmaxing = true;
