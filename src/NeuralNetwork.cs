@@ -39,7 +39,7 @@ public class NeuralNetwork
     // Initialize the neural network
     private void InitializeNetwork()
     {
-        System.Random random = new System.Random();
+        random = new System.Random();
 
         neurons = new double[layers.Length][];
         // There is one weight and bias set per gap between layers, so biases[l] belongs to layer
@@ -81,10 +81,6 @@ public class NeuralNetwork
     // Forward pass
     public void Forward(double[] inputs)
     {
-        // A new seeded generator on every pass; the Parallel.For below calls it from several
-        // threads at once.
-        System.Random random = new System.Random();
-
         // Stores the caller's array itself, so the caller must keep its length equal to layers[0].
         neurons[0] = inputs;
 
@@ -94,7 +90,12 @@ public class NeuralNetwork
             Parallel.For(0, layers[layer], (neuronIndex) =>
             {
                 //Apply dropout to only hidden layers for backpropogation
-                if (layer < layers.Length - 1 && random.NextDouble() < dropoutProbability)
+                // The network's one generator, seeded once, is not thread-safe, so the neurons that
+                // run in parallel take turns to draw from it.
+                bool dropped;
+                lock (random)
+                    dropped = layer < layers.Length - 1 && random.NextDouble() < dropoutProbability;
+                if (dropped)
                 {
                     dropoutMask[layer][neuronIndex] = true;
                     neurons[layer][neuronIndex] = 0; // Dropped neuron
@@ -190,13 +191,14 @@ public class NeuralNetwork
         }
     }
 
-    //Calculate the cross-entropy cost for current values
+    //Calculate the cross-entropy cost, forwarding each input in turn
     public double ComputeLoss(double[][] inputs, double[][] targets)
     {
         double loss = 0.0;
 
         for (int i = 0; i < inputs.Length; i++)
         {
+            Forward(inputs[i]);
             for (int t = 0; t < targets[i].Length; t++)
             {
                 loss += -targets[i][t] * Math.Log(Math.Max(neurons[layers.Length - 1][t], 1e-3));

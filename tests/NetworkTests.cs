@@ -53,15 +53,15 @@ public class NetworkTests
     [Fact]
     public void NeuralNetworkLearnsATarget()
     {
-        NeuralNetwork network = new NeuralNetwork(new[] { 2, 4, 2 }, 0.1, 0, null);
-        double[][] inputs = { new[] { 1, 0.5 } };
-        double[][] targets = { new[] { 1.0, 0 } };
-        network.Forward(inputs[0]);
+        NeuralNetwork network = new NeuralNetwork(new[] { 2, 16, 2 }, 0.1, 0, null);
+        double[][] inputs = { new[] { 1, 0.5 }, new[] { 0.5, 1 } };
+        double[][] targets = { new[] { 1.0, 0 }, new[] { 0, 1.0 } };
         double before = network.ComputeLoss(inputs, targets);
-        for (int i = 0; i < 200; i++)
+        for (int i = 0; i < 600; i++)
             network.TrainBatch(inputs, targets);
+        // The loss forwards each sample for its own target.
+        Assert.True(network.ComputeLoss(inputs, targets) < System.Math.Min(before, 0.2));
         network.Forward(inputs[0]);
-        Assert.True(network.ComputeLoss(inputs, targets) < before);
         Assert.Equal(1, network.GetNeuronValue(2, 0), 1);
         Assert.Equal(0, network.GetNeuronValue(2, 1), 1);
     }
