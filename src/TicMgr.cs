@@ -36,7 +36,7 @@ public class TicMgr : MonoBehaviour
     
     /// <summary>
     /// -1 while the player places O, 1 while the AI places X; recomputed every frame from
-    /// movesLeft.
+    /// movesLeft while the game goes on.
     /// </summary>
     private int currentPlayer;
     /// <summary>
@@ -60,6 +60,10 @@ public class TicMgr : MonoBehaviour
     // Update is called once per frame
     public void Update()
     {
+        // Once the game is over, the end label that FinishGame set stays until StartfromScratch.
+        if (currentResult != 0 || movesLeft == 0)
+            return;
+
         // Even count of moves left means the player is to move. The AI goes first from 9, so it
         // always plays on odd counts.
         if (movesLeft % 2 == 0)
@@ -93,6 +97,10 @@ public class TicMgr : MonoBehaviour
     /// </summary>
     public void onMoveClick(TicBox tb)
     {
+        // Odd counts are the AI's turn, so a click while its reply is awaited is ignored.
+        if (movesLeft % 2 != 0)
+            return;
+
         // Lower the moves left
         movesLeft--;
 
@@ -255,12 +263,14 @@ public class TicMgr : MonoBehaviour
     IEnumerator getRequest(string uri)
     {
         Debug.Log("Into the message sender");
-        UnityWebRequest uwr = UnityWebRequest.Get(uri);
+        using UnityWebRequest uwr = UnityWebRequest.Get(uri);
         yield return uwr.SendWebRequest();
 
-        if (uwr.result == UnityWebRequest.Result.ConnectionError)
+        if (uwr.result != UnityWebRequest.Result.Success)
         {
             Debug.Log("Error While Sending: " + uwr.error);
+            // The AI button asks again for the move that did not come.
+            AIBtn.interactable = true;
         }
         else
         {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using TMPro;
 using UnityEngine.SceneManagement;
@@ -253,13 +254,13 @@ public class TicUI : MonoBehaviour
     }
 
     /// <summary>
-    /// The name follows the float's string form, for example batch 1.5 gives "TTT_b1.5.mp4" and
-    /// batch 2 gives "TTT_b2.mp4".
+    /// The name follows the float's string form with a dot, whatever the locale, for example batch
+    /// 1.5 gives "TTT_b1.5.mp4" and batch 2 gives "TTT_b2.mp4".
     /// </summary>
     private void playVid(float batch)
     {
-        Debug.Log("TTT_b" + batch + ".mp4");
-        vp1.PlayVideo("TTT_b" + batch + ".mp4");
+        Debug.Log("TTT_b" + batch.ToString(CultureInfo.InvariantCulture) + ".mp4");
+        vp1.PlayVideo("TTT_b" + batch.ToString(CultureInfo.InvariantCulture) + ".mp4");
     }
 
 

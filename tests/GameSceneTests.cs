@@ -43,6 +43,15 @@ public class GameSceneTests
         Assert.Equal(".........", Board());
         Assert.True(Find<Button>("AIBtn").interactable);
         Assert.Equal("START\nGAME", Label("AIBtn"));
+
+        // A second square clicked before the AI's reply is not taken.
+        Do("click AIBtn");
+        WaitFor(() => Board() == "X........", 3);
+        Engine.Frame();
+        Do("click Square4", "click Square5");
+        WaitFor(() => Board() != "X...O....", 3);
+        Engine.Run(1.5f);
+        Assert.Equal("XX..O....", Board());
     }
 
     [Fact]
@@ -71,7 +80,9 @@ public class GameSceneTests
         Do("click startBtn");
         Assert.EndsWith("TTT_b0.mp4", batches.url);
         Assert.True(batches.isPlaying);
-        for (int i = 0; i < 8; i++)
+        DoWithDecimalComma("click nextBtn");
+        Assert.EndsWith("TTT_b0.5.mp4", batches.url);
+        for (int i = 0; i < 7; i++)
             Do("click nextBtn");
         Assert.EndsWith("TTT_b3.5.mp4", batches.url);
         Assert.Equal("BATCH 3.5", Text("BatchText"));
