@@ -177,14 +177,7 @@ public class Network_Gen : MonoBehaviour
 
         // Starting x is shifted left by half the total width and one extra gap, because each layer
         // adds GapBetweenLayers before its nodes are placed.
-        if (numOfLayers % 2 == 0)
-        {
-            CursorPos = new Vector3(-((numOfLayers - 1) * GapBetweenLayers / 2) - GapBetweenLayers, CursorPos.y, CursorPos.z);
-        }
-        else
-        {
-            CursorPos = new Vector3(-((numOfLayers - 1) * GapBetweenLayers / 2) - GapBetweenLayers, CursorPos.y, CursorPos.z);
-        }
+        CursorPos = new Vector3(-((numOfLayers - 1) * GapBetweenLayers / 2) - GapBetweenLayers, CursorPos.y, CursorPos.z);
 
         for (int i = 0; i < numOfLayers; i++)
         {
