@@ -75,6 +75,7 @@ public class NeuralNetworkVisualizer : MonoBehaviour
     private Queue<GameObject> neuronPool;
     private Queue<LineRenderer> connectionPool;
     private Coroutine co;
+    private const int maxVisibleNeurons = 16;
 
     /// <summary>
     /// Graph size is read once here, so resizing GraphBox later does not rescale the plot.
@@ -185,7 +186,6 @@ public class NeuralNetworkVisualizer : MonoBehaviour
         if (data.uuid != null)
         {
             Debug.Log("Handshake");
-            int maxVisibleNeurons = 16;
             for (int i = 0; i < layerParents.Length; i++)
             {
                 // At most 16 neurons per layer are drawn, so a layer of 1584 shows 16 nodes while
@@ -258,13 +258,13 @@ public class NeuralNetworkVisualizer : MonoBehaviour
     private void UpdateVisuals(int currentEpoch)
     {
         int connectionIndex = 0;
-        int trainingLossIndex = 0;
+        int weightIndex = 0;
         // Walks connections in the same layer, target, source order they were created in, so
         // connectionIndex lines up with the connections list.
         for (int i = 1; i < layerSizes.Length; i++)
         {
-            int currentcount = Mathf.Min(layerSizes[i], 16);
-            int prevcount = Mathf.Min(layerSizes[i - 1], 16);
+            int currentcount = Mathf.Min(layerSizes[i], maxVisibleNeurons);
+            int prevcount = Mathf.Min(layerSizes[i - 1], maxVisibleNeurons);
             for (int j = 0; j < currentcount; j++)
             {
                 for (int k = 0; k < prevcount; k++)
@@ -281,12 +281,12 @@ public class NeuralNetworkVisualizer : MonoBehaviour
                     }
                     else
                     {
-                        float value = data.epochData.weights[trainingLossIndex];
+                        float value = data.epochData.weights[weightIndex];
                         col = value > 0 ? Color.red : Color.blue;
                         // Weight is clamped to [MinValue, MaxValue], and its size doubled to
                         // brighten the colour.
                         weight = Mathf.Abs(Mathf.Max(Mathf.Min(value, MaxValue), MinValue)) * 2;
-                        trainingLossIndex++;
+                        weightIndex++;
                     }
 
 
@@ -308,19 +308,19 @@ public class NeuralNetworkVisualizer : MonoBehaviour
         // Y is loss times 50, capped at 100 and bounded below by -yOffset - graphHeight / epochs;
         // loss 0.8 plots at 40.
         float scaledY = (float)Math.Max(Math.Min(lossValue * 50, 100), -yOffset - (graphHeight / epochs));
-        GameObject gameObject = Instantiate(PlotPtObj, GraphBox.rectTransform);
-        gameObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(scaledX, scaledY);
-        gameObject.name = (epochNum + 1).ToString();
+        GameObject plotPoint = Instantiate(PlotPtObj, GraphBox.rectTransform);
+        plotPoint.GetComponent<RectTransform>().anchoredPosition = new Vector2(scaledX, scaledY);
+        plotPoint.name = (epochNum + 1).ToString();
         // The first epoch has no earlier point, so no link is drawn.
         if (epochNum > 1 && Graphptr != null)
         {
-            LineRenderer co = Instantiate(GraphConnectionPrefab, gameObject.transform);
-            co.SetPosition(0, new Vector3(gameObject.transform.position.x, gameObject.transform.position.y + 0.1f, gameObject.transform.position.z));
-            co.SetPosition(1, new Vector3(Graphptr.transform.position.x, Graphptr.transform.position.y + 0.1f, Graphptr.transform.position.z));
-            co.material.color = Color.red;
+            LineRenderer link = Instantiate(GraphConnectionPrefab, plotPoint.transform);
+            link.SetPosition(0, new Vector3(plotPoint.transform.position.x, plotPoint.transform.position.y + 0.1f, plotPoint.transform.position.z));
+            link.SetPosition(1, new Vector3(Graphptr.transform.position.x, Graphptr.transform.position.y + 0.1f, Graphptr.transform.position.z));
+            link.material.color = Color.red;
         }
 
-        Graphptr = gameObject;
+        Graphptr = plotPoint;
     }
 
     public void ChangeSliderTextValue(Slider slider)
