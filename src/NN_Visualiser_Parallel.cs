@@ -54,11 +54,10 @@ public class Layer
     {
         for (int r = 0; r < NoOfNeurons; r++)
         {
-            int noOfWeightsPerNeuron = previousLayersNeurons;
             List<double> tempWeights = new List<double>();
-            for (int c = 0; c < noOfWeightsPerNeuron; c++) // For One Neuron
+            for (int c = 0; c < previousLayersNeurons; c++) // For One Neuron
             {
-                tempWeights.Add((double)UnityEngine.Random.Range(NN_Script.MinWeight, NN_Script.MaxWeight));
+                tempWeights.Add(UnityEngine.Random.Range(NN_Script.MinWeight, NN_Script.MaxWeight));
             }
             float tempBias = UnityEngine.Random.Range(NN_Script.MinBias, NN_Script.MaxBias);
             NeuronsWeights[0].Add(tempWeights);

@@ -301,21 +301,21 @@ public class TicMgr : MonoBehaviour
             }
         }
 
-        int x = receivedMoves[receivedMoves.Count-1];
-        currentConfig[receivedMoves[receivedMoves.Count-1]] = currentPlayer;
+        int square = receivedMoves[receivedMoves.Count-1];
+        currentConfig[square] = currentPlayer;
 
         if (currentPlayer == -1)
         {
-            transform.GetChild(x).GetComponent<TicBox>().inSquare.text = "O";
-            transform.GetChild(x).GetComponent<Image>().color = blueClr;
+            transform.GetChild(square).GetComponent<TicBox>().inSquare.text = "O";
+            transform.GetChild(square).GetComponent<Image>().color = blueClr;
         }
         else
         {
-            transform.GetChild(x).GetComponent<TicBox>().inSquare.text = "X"; 
-            transform.GetChild(x).GetComponent<Image>().color = redClr;
+            transform.GetChild(square).GetComponent<TicBox>().inSquare.text = "X"; 
+            transform.GetChild(square).GetComponent<Image>().color = redClr;
         }
 
-        transform.GetChild(x).GetComponent<Button>().interactable = false; 
+        transform.GetChild(square).GetComponent<Button>().interactable = false; 
 
         CheckConfig();
     }
