@@ -110,9 +110,9 @@ public class GradDescViz : MonoBehaviour
     /// </summary>
     public void UpdateGradient(float[] xz, float y)
     {
-        Vector3 normalised = new Vector3(xz[0], y, xz[1]);
+        Vector3 position = new Vector3(xz[0], y, xz[1]);
         GameObject point = Instantiate(pointPrefab, transform);
-        point.transform.localPosition = normalised;
+        point.transform.localPosition = position;
         if (previousPoint != null)
         {
             LineRenderer connection = Instantiate(ConnectionPrefab, transform);

@@ -37,18 +37,18 @@ public class GridGen : MonoBehaviour
                 // Instantiating the piece at the center
                 if (Mathf.Abs(x) == half && Mathf.Abs(z) <= smallHalf || Mathf.Abs(z) == half && Mathf.Abs(x) <= smallHalf || Mathf.Abs(x) == 0 && Mathf.Abs(z) <= smallHalf || Mathf.Abs(z) == 0 && Mathf.Abs(x) <= smallHalf || Mathf.Abs(x) == half - 1 && z == 0 || (Mathf.Abs(z)) == half - 1 && x == 0) {
                     if (x == z && x == 0) {
-                        GameObject ins = Instantiate(piece, gridCell.transform);
-                        ins.gameObject.GetComponent<MeshRenderer>().material = M_light;
+                        GameObject centrePiece = Instantiate(piece, gridCell.transform);
+                        centrePiece.GetComponent<MeshRenderer>().material = M_light;
                     }
                     else {
                         GameObject spawnedPiece = Instantiate(piece, gridCell.transform);
                         // assigning the material dynamically
                         if (spawnedPiece!=null) {
                             if (Mathf.Abs(x) == 0 && (Mathf.Abs(z)) <= smallHalf || (Mathf.Abs(z)) == 0 && Mathf.Abs(x) <= smallHalf) {
-                                spawnedPiece.gameObject.GetComponent<MeshRenderer>().material = pieceM_Dark;
+                                spawnedPiece.GetComponent<MeshRenderer>().material = pieceM_Dark;
                             }
                             else {
-                                spawnedPiece.gameObject.GetComponent<MeshRenderer>().material = pieceM_light;
+                                spawnedPiece.GetComponent<MeshRenderer>().material = pieceM_light;
                             }
                         }
                     }
