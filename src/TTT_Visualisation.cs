@@ -63,10 +63,10 @@ public class TTT_Visualisation : MonoBehaviour
 
             for (int j = 0; j < batch.Count; j++)
             {
-                TTT_Row TTT_Row = batch[j];
+                TTT_Row row = batch[j];
 
                 GameObject Gridn = Instantiate(GridObj, cursorPos, Quaternion.Euler(90, 0, 0), Batchn.transform);
-                Gridn.GetComponent<TTT_Box>().FillGrid(TTT_Row);
+                Gridn.GetComponent<TTT_Box>().FillGrid(row);
 
                 cursorPos += new Vector3(1, 0, 0);
             }
@@ -84,10 +84,8 @@ public class TTT_Visualisation : MonoBehaviour
     {
         int xCount = 0;
         int oCount = 0;
-        string _row = "";
         foreach(float i in Row.fillValues)
         {
-            _row += i;
             if (i == 3) xCount++;
             if (i == -1) oCount++;
 
@@ -109,17 +107,14 @@ public class TTT_Visualisation : MonoBehaviour
                     int count_three = 0;
                     int count_negOne = 0;
 
-                    string _ParentRow = "";
-
                     for (int k=0; k<9; k++)
                     {
-                        _ParentRow += ParentRow.fillValues[k];
-                        float succ = Row.fillValues[k] + ParentRow.fillValues[k];
+                        float cellSum = Row.fillValues[k] + ParentRow.fillValues[k];
                         
-                        if (succ == 6) count_sixes++;
-                        if (succ == 3) count_three++;
-                        if (succ == -2) count_negTwo++;
-                        if (succ == -1) count_negOne++;
+                        if (cellSum == 6) count_sixes++;
+                        if (cellSum == 3) count_three++;
+                        if (cellSum == -2) count_negTwo++;
+                        if (cellSum == -1) count_negOne++;
                     }
 
                     // An even number of empty cells means X made the last move: one new X, with
