@@ -52,7 +52,7 @@ public class UI_Manager : MonoBehaviour
         showStartupPanel();
 
         // Must run after nn is set, because StartPlot2D reads nn.surfaceRange.
-        data.gameObject.GetComponent<NeuralNetworkVisualizer>().InitialiseFields(); 
+        nn.InitialiseFields();
     }
 
     void Update()
