@@ -3,7 +3,7 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.Video;     // To import this run 'using UnityEngine.Video;'
+using UnityEngine.Video;
 
 /// <summary>
 /// Drives the side panels, the status text and the batch-by-batch training video stepper.

@@ -1,6 +1,6 @@
 using System.IO;
 using UnityEngine;
-using UnityEngine.Video;     // To import this run 'using UnityEngine.Video;'
+using UnityEngine.Video;
 
 /// <summary>
 /// Plays files from StreamingAssets on the VideoPlayer attached to the same GameObject.
